@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using WPF.DazzleUI2.Component.Animation;
 using WPF.DazzleUI2.Controls;
 using elteNia.api;
 using elteNia.log;

@@ -12,7 +12,7 @@ namespace elteNia.api
         private const string appKey = "YOUR_APP_KEY";
         private const string appSecret = "YOUR_APP_SECRET";
 
-        private const string host = "http://dub-service.example";
+        private static string host { get { return Properties.Settings.Default.ApiHost; } }
 
         public static string postAndDownload(string path, Dictionary<string, string> bodys,string filePath)
         {

@@ -15,7 +15,6 @@ using WebSocket4Net;
 using elteNia.api;
 using elteNia.Properties;
 using elteNia.util;
-using elteNia.view;
 
 namespace elteNia.business
 {

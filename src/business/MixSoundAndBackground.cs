@@ -512,7 +512,7 @@ namespace elteNia.business
         /// Builds the same mix with the FFmpeg helpers, writing intermediate files into temp\ and
         /// the working directory. Errors are shown in a message box.
         /// </summary>
-        internal void doMix4XP(List<Part> list, bool isWbjy, bool isNTimes = false)
+        internal void doMix4XP(List<Part> list, bool isWbjy = false, bool isNTimes = false)
         {
 
 

@@ -14,7 +14,7 @@ namespace elteNia.business
         /// </summary>
         public static void T2S(float speed, int volume, string text, string voiceId, string fileName)
         {
-            string url = string.Format("http://203.0.113.10:8080/speech/t2s?text={0}&voiceId={1}&speed={2}&volume={3}", Uri.EscapeDataString(text ?? string.Empty), voiceId, speed, volume);
+            string url = string.Format(Properties.Settings.Default.SpeechHost + "/speech/t2s?text={0}&voiceId={1}&speed={2}&volume={3}", Uri.EscapeDataString(text ?? string.Empty), voiceId, speed, volume);
             var wc = new WebClient();
 
             var result = wc.DownloadString(url);
@@ -22,7 +22,7 @@ namespace elteNia.business
         }
         private static void downLoadMediaFile(string taskId, string fileName)
         {
-            string url = "http://203.0.113.10:8080/speech/download?dataId=" + taskId;
+            string url = Properties.Settings.Default.SpeechHost + "/speech/download?dataId=" + taskId;
 
             var wc = new WebClient();
             wc.DownloadFile(url, fileName);

@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using System.Windows.Media;
 using elteNia.windows;
 using NAudio.Wave;
-using NAudio.Lame;
 using System.Timers;
 using System.Windows.Documents;
 using System.Threading;
@@ -22,7 +21,6 @@ using System.Linq;
 using System.Text;
 using elteNia.Properties;
 using System.Net;
-using elteNia.exceptions;
 using System.Windows.Input;
 
 namespace elteNia.pages

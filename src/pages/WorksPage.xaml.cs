@@ -1,4 +1,3 @@
-using Aliyun.OSS;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using NAudio.Lame;
 using NAudio.Wave;
 using System;
 using System.Collections.Generic;

@@ -6,18 +6,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using elteNia.entity;
 using elteNia.model;
 using elteNia.util;
 using Color = System.Windows.Media.Color;
 using FontStyle = System.Windows.FontStyle;
 using TextBox = System.Windows.Controls.TextBox;
-using elteNia.task;
 using elteNia.api;
 using Newtonsoft.Json;
-using elteNia.util.baidu;
-using elteNia.task.io;
-using elteNia.logic;
 using Microsoft.Win32;
 using System.Windows.Threading;
 
