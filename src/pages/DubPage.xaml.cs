@@ -962,8 +962,7 @@ namespace elteNia.pages
         {
             try
             {
-                string content = GetText(richTextBox);
-                // Appends the editor's own trimmed text to itself, so the content appears twice.
+                string content = Clipboard.GetText();
                 richTextBox.AppendText(content.Trim());
             }
             catch (Exception ex)
@@ -1219,13 +1218,11 @@ namespace elteNia.pages
 
         private void setPersion(string voice_name)
         {
-            int len = App.fyr.Length / 2;
+            int len = comboBoxFayinren.Items.Count;
             for (int i = 0; i < len; i++)
             {
-                // Matches only built-in voices, and uses the App.fyr row as the combo index, which
-                // is off by the number of local voice rows plus the separator placed ahead of
-                // them.
-                if (voice_name.Equals(App.fyr[i, 0]))
+                // Selects the combo row whose DataContext is the saved voice id.
+                if (voice_name.Equals(((ComboBoxItem)comboBoxFayinren.Items[i]).DataContext))
                 {
                     comboBoxFayinren.SelectedIndex = i;
                     return;

@@ -513,9 +513,9 @@ namespace elteNia.pages
                     }
                     else
                     {
-                        // totalMilliSeconds is still 0 on this branch, so bgtimes becomes 0 and
-                        // nBgEndTime keeps its previous value.
+                        totalMilliSeconds = ptotalLen;
                         bgtimes = (int)(totalMilliSeconds / bgmilliseconds);
+                        _mixPageModel.nBgEndTime = 0;
                     }
 
                 }

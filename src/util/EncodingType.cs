@@ -30,17 +30,17 @@ namespace elteNia.util
             // Files over int.MaxValue bytes leave i at 0 and nothing is read.
             int.TryParse(fs.Length.ToString(), out i);
             byte[] ss = r.ReadBytes(i);
-            // An empty file makes ss[0] throw; files of one or two bytes that fail the UTF-8 scan
-            // throw on the later indexes.
+            // An empty file makes ss[0] throw; a one-byte file that fails the UTF-8 scan throws on
+            // ss[1].
             if (IsUTF8Bytes(ss) || (ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF))
             {
                 reVal = Encoding.UTF8;
             }
-            else if (ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
+            else if (ss[0] == 0xFE && ss[1] == 0xFF)
             {
                 reVal = Encoding.BigEndianUnicode;
             }
-            else if (ss[0] == 0xFF && ss[1] == 0xFE && ss[2] == 0x41)
+            else if (ss[0] == 0xFF && ss[1] == 0xFE)
             {
                 reVal = Encoding.Unicode;
             }
