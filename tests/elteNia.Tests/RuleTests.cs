@@ -60,7 +60,7 @@ namespace elteNia.Tests
         }
 
         [Fact]
-        public void HttpPostSignsHeadersQueryAndForm()
+        public async Task HttpPostSignsHeadersQueryAndForm()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -89,10 +89,11 @@ namespace elteNia.Tests
             bodys.Add("text", "你好 & 再见");
             bodys.Add("empty", "");
             HttpUtil.HttpPost(host, "/xfDub/ttsMy", "key", "secret", 5000, headers, querys, bodys, new List<string> { "X-Ca-Timestamp", "b-header2", "a-header1" }).Close();
-            NameValueCollection sent = received.Result.Item1;
+            Tuple<NameValueCollection, string> request = await received;
+            NameValueCollection sent = request.Item1;
             listener.Stop();
 
-            Assert.Equal("text=%e4%bd%a0%e5%a5%bd+%26+%e5%86%8d%e8%a7%81&empty=", received.Result.Item2);
+            Assert.Equal("text=%e4%bd%a0%e5%a5%bd+%26+%e5%86%8d%e8%a7%81&empty=", request.Item2);
             Assert.Equal("key", sent["X-Ca-Key"]);
             Assert.Equal("X-Ca-Timestamp,a-header1,b-header2", sent["X-Ca-Signature-Headers"]);
             string stringToSign = "POST\napplication/json; charset=utf-8\n\napplication/x-www-form-urlencoded; charset=utf-8\n\n"
