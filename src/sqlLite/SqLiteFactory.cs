@@ -89,10 +89,6 @@ namespace elteNia.sqlLite
 
         private static string where(string[] colNames, string[] operations, string[] colValues)
         {
-            if (colNames == null || colNames.Length == 0)
-            {
-                return "";
-            }
             string[] conditions = new string[colNames.Length];
             for (int i = 0; i < colNames.Length; i++)
             {
