@@ -1021,6 +1021,10 @@ namespace elteNia.pages
                     {
                         content += all;
                     }
+                    else
+                    {
+                        content = all;
+                    }
                     s.Close();
                 }
 

@@ -29,18 +29,18 @@ namespace elteNia.pages
 
         private void button_Click(object sender, RoutedEventArgs e)
         {
-            // Exactly one panel stays Visible; Hidden rather than Collapsed keeps each panel's
-            // layout slot in the StackPanel.
+            // Exactly one panel stays Visible; the others are Collapsed so they give up their
+            // layout slot in the StackPanel and the chosen panel is drawn at the top.
             this.page1.Visibility = Visibility.Visible;
-            this.page2.Visibility = Visibility.Hidden;
-            this.page3.Visibility = Visibility.Hidden;
+            this.page2.Visibility = Visibility.Collapsed;
+            this.page3.Visibility = Visibility.Collapsed;
         }
 
         private void button_Copy_Click(object sender, RoutedEventArgs e)
         {
-            this.page1.Visibility = Visibility.Hidden;
+            this.page1.Visibility = Visibility.Collapsed;
             this.page2.Visibility = Visibility.Visible;
-            this.page3.Visibility = Visibility.Hidden;
+            this.page3.Visibility = Visibility.Collapsed;
         }
 
       
@@ -80,8 +80,8 @@ namespace elteNia.pages
 
         private void AdviceBtn_Click(object sender, RoutedEventArgs e)
         {
-            this.page1.Visibility = Visibility.Hidden;
-            this.page2.Visibility = Visibility.Hidden;
+            this.page1.Visibility = Visibility.Collapsed;
+            this.page2.Visibility = Visibility.Collapsed;
             this.page3.Visibility = Visibility.Visible;
         }
     }

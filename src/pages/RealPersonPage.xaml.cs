@@ -420,6 +420,10 @@ namespace elteNia.pages
                     if (!next.Contains(text)) {
                         text = text + next;
                     }
+                    else
+                    {
+                        text = next;
+                    }
                     sr.Close();
                 }
                

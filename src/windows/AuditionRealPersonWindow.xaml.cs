@@ -31,9 +31,8 @@ namespace elteNia.windows
                 var aow=new AudioOnWeb();
                 aow.name= "样例广告.mp3";
                 aow.url= "http://www.baidu.com";
+                aows.Add(aow);
 
-                // The aows list passed in is empty, because aow is built but never added, so each
-                // card gets no audio entries.
                 AuditionUserControl onLinePlayUserControl = new AuditionUserControl(new AuditionPerson("张三" + i, "白字5元", aows));
                 MyWrapPanel.Children.Add(onLinePlayUserControl);
             }

@@ -231,7 +231,16 @@ namespace elteNia.windows
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            InitAuditionSet();
+            try
+            {
+                InitAuditionSet();
+            }
+            catch (Exception ex)
+            {
+                // Closed so that OkBtn_Click cannot save the unloaded list over the saved keys.
+                MessageBox.Show(ex.Message);
+                this.Close();
+            }
         }
 
         /// <summary>
@@ -245,8 +254,8 @@ namespace elteNia.windows
             string ap = "/dubDubber/selectByMachine";
             Dictionary<string, string> dict = new Dictionary<string, string>();
             dict.Add("machine", "1");
-            // If the post returns nothing that parses, li is null and the foreach throws. No try
-            // block surrounds this, so the exception leaves the Loaded handler.
+            // If the post returns nothing that parses, li is null and the foreach throws; the
+            // Loaded handler reports the exception and closes the window.
             List<AuditionPerson> li = JsonConvert.DeserializeObject<List<AuditionPerson>>(ApiUtil.post(ap, dict));
             _li = new ObservableCollection<AuditionPerson>();
             foreach (AuditionPerson ap1 in li)

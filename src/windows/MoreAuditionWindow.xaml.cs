@@ -205,7 +205,16 @@ namespace elteNia.windows
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            InitAuditionSet();
+            try
+            {
+                InitAuditionSet();
+            }
+            catch (Exception ex)
+            {
+                // Closed so that OkBtn_Click cannot save the unloaded list over the saved flags.
+                System.Windows.MessageBox.Show(ex.Message);
+                this.Close();
+            }
             
         }
 
@@ -224,7 +233,8 @@ namespace elteNia.windows
          
 
             List<AuditionPerson> list = JsonConvert.DeserializeObject<List<AuditionPerson>>(ApiUtil.post(url, param));
-            // A null reply becomes an empty list, so the grid binds without error.
+            // An empty reply parses to null and becomes an empty list, so the grid binds without
+            // error; no reply at all throws, and the Loaded handler reports it.
             _li = list == null ? new ObservableCollection<AuditionPerson>() : new ObservableCollection<AuditionPerson>(list);
             List<AuditionPerson> dblist = ReadLocalInit();
             foreach (AuditionPerson ap in _li)
