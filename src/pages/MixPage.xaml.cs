@@ -485,10 +485,10 @@ namespace elteNia.pages
             
                 if (_persionFiles == null)
                 {
-                    // Each redraw opens a new reader to measure length; readers here are not
-                    // disposed.
+                    // Each redraw opens a new reader to measure length and disposes it once read.
                     MediaFoundationReader personreader = new MediaFoundationReader(this.personFileText.Text);
                     _mixPageModel.voiceLen = (int)personreader.TotalTime.TotalMilliseconds;
+                    personreader.Dispose();
                 }
                 else
                 {
@@ -498,6 +498,7 @@ namespace elteNia.pages
                 MediaFoundationReader bgreader = new MediaFoundationReader(this.bgFileText.Text);
 
                 double bgmilliseconds = bgreader.TotalTime.TotalMilliseconds;
+                bgreader.Dispose();
 
                 int bgtimes = 1;
                 // ∞ loops the background whole until it covers the voice track; e.g. voice 16000

@@ -1042,7 +1042,8 @@ namespace elteNia.pages
                     {
                         // When FyrId is not an AuditionPerson, the cast gives null and the member
                         // access throws. The catch then uses FyrId's string form, a built-in voice
-                        // id, as the voice name, with no key set.
+                        // id, as the voice name, with no key set; a line without a voice gets
+                        // my_xiaoyan, the run's default voice in doDubNew.
                         AuditionPerson auditionPerson = srt.FyrId as AuditionPerson;
                         param.Voice_name = auditionPerson.id;
                         ServerKeyAndSecret s = new ServerKeyAndSecret();
@@ -1055,7 +1056,7 @@ namespace elteNia.pages
                     }
                     catch
                     {
-                        param.Voice_name = srt.FyrId.ToString();
+                        param.Voice_name = (srt.FyrId ?? "my_xiaoyan").ToString();
                     }
 
 
@@ -1296,7 +1297,7 @@ namespace elteNia.pages
             }
             catch
             {
-                kdxfText2SoundParamter.Voice_name = srt.FyrId.ToString();
+                kdxfText2SoundParamter.Voice_name = (srt.FyrId ?? "my_xiaoyan").ToString();
             }
             kdxfText2SoundParamter.Pitch = 50;
             kdxfText2SoundParamter.Rdn = 50;
