@@ -58,12 +58,11 @@ namespace elteNia.business
                 var APISecret = Aliyun.OSS.Samples.Config.iFly_tts_APISecret;
                 var APIKey = Aliyun.OSS.Samples.Config.iFly_tts_APIKey;
 
-                // The key pair is taken from paramter even when part.param was chosen above, while
-                // the app id in Websocket_Opened comes from the chosen object.
-                if (paramter.ServerKeyAndSecret != null)
+                // The key pair comes from the chosen object, like the app id in Websocket_Opened.
+                if (kDXFText2SoundParamter.ServerKeyAndSecret != null)
                 {
-                    APISecret = paramter.ServerKeyAndSecret.secretKey;
-                    APIKey = paramter.ServerKeyAndSecret.appKey;
+                    APISecret = kDXFText2SoundParamter.ServerKeyAndSecret.secretKey;
+                    APIKey = kDXFText2SoundParamter.ServerKeyAndSecret.appKey;
                 }
 
                 var host = "tts-api.xfyun.cn";
@@ -113,11 +112,12 @@ namespace elteNia.business
                 var sid = result.GetValue("sid").ToString();
                 var message = result.GetValue("message").ToString();
 
-                // Any nonzero code ends the wait early without writing audio; the writer is left
-                // for the Closed handler to dispose.
+                // Any nonzero code closes the socket without writing audio; the Closed handler
+                // then disposes the writer and releases the caller, so the next call cannot start
+                // before this socket has closed.
                 if (!"0".Equals(code))
                 {
-                    semaphore.Release();
+                    websocket.Close();
                     return;
                 }
 
@@ -377,11 +377,16 @@ namespace elteNia.business
             //下载
             ApiUtil.postAndDownload(API_url, postParamter, fileName);
 
-            // Polls with no attempt limit: if the server never returns a file over 100 bytes, this
-            // thread stays in the loop indefinitely, re-downloading every 10 seconds.
+            // Re-downloads every 10 seconds; if the server returns no file over 100 bytes within
+            // 30 tries, the part fails.
+            int times = 0;
             while (!IsRightFile(fileName))
             {
 
+                if (++times > 30)
+                {
+                    throw new TimeoutException("语音下载超时：" + reqId);
+                }
                 Thread.Sleep(10000);
                 ApiUtil.postAndDownload(API_url, postParamter, fileName);
 

@@ -115,8 +115,8 @@ namespace elteNia.business
 
         /// <summary>
         /// Builds out.wav in the working directory by laying voice parts end to end on one
-        /// timeline, then optionally layering background music under them. The path is returned
-        /// even when mixing fails, because exceptions are only written to the console.
+        /// timeline, then optionally layering background music under them. A failure is written
+        /// to the console and thrown on to the caller.
         /// </summary>
         public string doMix(List<Part> parts, bool isWbjy = false, bool isNTimes = false)
         {
@@ -331,6 +331,7 @@ namespace elteNia.business
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
 
             return outfile;

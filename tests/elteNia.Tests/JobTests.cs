@@ -231,6 +231,9 @@ namespace elteNia.Tests
             Assert.Equal(6, Seconds("bgSound.wav"), 1);
             FFmpegUtil.Mix("sound.wav", "bgSound.wav", "out.wav");
             Assert.Equal(5, Seconds("out.wav"), 1);
+
+            MixSoundAndBackground mix = new MixSoundAndBackground(new MixProperties { Volume = 100 }, new MixProperties());
+            Assert.Throws<FileNotFoundException>(() => mix.doMix(new List<Part> { new Part { FileName = "temp/missing.wav" } }, true));
         }
 
         [Fact]
