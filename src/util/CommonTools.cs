@@ -124,9 +124,9 @@ namespace elteNia.util
 
                     else
                     {
-                        // With an empty list the only part has length zero; points must be
+                        // With an empty list the only part is the whole file; points must be
                         // ascending or lengths go negative.
-                        splitStream.SourceLength = _splitPositions.ElementAt(0);
+                        splitStream.SourceLength = _splitPositions.Count > 0 ? _splitPositions.ElementAt(0) : sourceLength;
                     }
 
                     var channelStream = new NAudio.Wave.WaveChannel32(splitStream);
