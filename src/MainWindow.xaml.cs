@@ -174,9 +174,10 @@ namespace elteNia
             {
                 new System.Action(() =>
                 {
-                    DownLoadFFmpeg();
-
-                    showMsg("XP系统初始化完成");
+                    if (DownLoadFFmpeg())
+                    {
+                        showMsg("XP系统初始化完成");
+                    }
 
 
                 }).BeginInvoke(null, null);
@@ -187,7 +188,7 @@ namespace elteNia
         /// <summary>
         /// 下载和解压插件文件
         /// </summary>
-        private void DownLoadFFmpeg()
+        private bool DownLoadFFmpeg()
         {
             try
             {
@@ -207,15 +208,21 @@ namespace elteNia
                         ZipHelper zipHelper = new ZipHelper();
                         zipHelper.UnZip(savePath, baseDir + "/bin/");
                     }
+                    else
+                    {
+                        throw new System.Net.WebException("组件下载失败");
+                    }
                 }
 
                 showMsg("加载组件完成");
-
+                return true;
             }
             catch (Exception e)
             {
-
-
+                // The zip of a failed download or unzip is removed, so the next start tries again.
+                showMsg("加载组件失败：" + e.Message);
+                System.IO.File.Delete(System.Environment.CurrentDirectory + "/bin/bin.zip");
+                return false;
             }
         }
 

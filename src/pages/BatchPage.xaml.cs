@@ -104,14 +104,14 @@ namespace elteNia.pages
                     }
                 }
 
-                // This separator's DataContext is a string rather than an AuditionPerson. If it is
-                // selected, the cast in transformBtn_Click fails and the string is used as the
-                // voice name.
+                // This separator's DataContext is a string rather than an AuditionPerson. It is
+                // disabled, so it cannot be selected and used as the voice name.
                 if (ads.Count > 0 && isbaiduTTs)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
                     cbi.Content = "------------";
                     cbi.DataContext = "test";
+                    cbi.IsEnabled = false;
                     fyri.Add(cbi);
 
                 }
@@ -211,9 +211,10 @@ namespace elteNia.pages
             try
             {
                 showMsg("开始...");
-                // _li is null until files have been added. The resulting NullReferenceException is
-                // caught below and shown as the message.
-                foreach (Works w in _li)
+                // _li is null until files have been added. The resulting exception is caught below
+                // and shown as the message. A copy is walked, so a row deleted meanwhile on the UI
+                // thread does not end the batch.
+                foreach (Works w in new List<Works>(_li))
                 {
                     doDubOne(w);
                 }
@@ -290,7 +291,8 @@ namespace elteNia.pages
                 }
 
 
-                if (isMix)
+                // isMix is true when there is no background music (doMix's isWbjy).
+                if (!isMix)
                 {
                     showMsg(w.FileName + "添加背景音乐完成...");
 

@@ -84,6 +84,7 @@ namespace elteNia.pages
                     // encoding read differently.
                     StreamReader sr = new StreamReader(openFileDialog1.FileName, Encoding.Default);
                     string text = sr.ReadToEnd();
+                    sr.Close();
                     SetText(text);
                 }
                 // Restored because a file dialog can move the current directory, and "audition",

@@ -75,13 +75,13 @@ namespace elteNia.pages
         {
             try
             {
-                // Process.Start with a URL relies on the shell opening the default browser; the
-                // empty catch hides the case where no handler is registered.
+                // Process.Start with a URL relies on the shell opening the default browser; when no
+                // handler is registered the user is asked to open the address by hand.
                 Process.Start("https://www.dubbing-studio.example");
             }
             catch
             {
-
+                MessageBox.Show("打开失败,您可手动复制网址在浏览器中打开");
             }
         }
 
@@ -93,7 +93,7 @@ namespace elteNia.pages
             }
             catch
             {
-
+                MessageBox.Show("打开失败,您可手动复制网址在浏览器中打开");
             }
         }
 
@@ -105,7 +105,7 @@ namespace elteNia.pages
             }
             catch
             {
-
+                MessageBox.Show("打开失败,您可手动复制网址在浏览器中打开");
             }
         }
 
@@ -118,7 +118,7 @@ namespace elteNia.pages
             }
             catch
             {
-
+                MessageBox.Show("打开失败,您可手动复制网址在浏览器中打开");
             }
         }
     }

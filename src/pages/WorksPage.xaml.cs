@@ -489,6 +489,7 @@ namespace elteNia.pages
                     works.Detail = rdr.GetString(rdr.GetOrdinal("detail"));
                     _li.Add(works);
                 }
+                rdr.Close();
                 dataGrid.ItemsSource = _li;
             }
             catch
@@ -626,11 +627,11 @@ namespace elteNia.pages
                         {
                             return;
                         }
-                        // File.Copy without overwrite throws if the target exists, and the
-                        // exception is swallowed silently.
+                        // The save dialog has already asked before an existing file is
+                        // replaced, so the copy overwrites it.
                         if (filePath.EndsWith(".wav"))
                         {
-                            File.Copy(fileName, filePath);
+                            File.Copy(fileName, filePath, true);
                         }
                         else
                         {
@@ -670,7 +671,7 @@ namespace elteNia.pages
                                 //下载文件
                                 OperateHttpWeb.HttpDownload(works.OssKey, temp);
                             }
-                            File.Copy(temp, filePath);
+                            File.Copy(temp, filePath, true);
                             MessageBox.Show("导出完成");
                         }
                         else

@@ -35,8 +35,8 @@ namespace elteNia.windows
 
         /// <summary>
         /// Saves the whole list, all providers, encrypted, using the same path and Encoding.Default
-        /// that ReadLocalInit expects. Any failure is swallowed, so "保存成功" only appears when the
-        /// write completed.
+        /// that ReadLocalInit expects. "保存成功" only appears when the write completed; a failure
+        /// is shown in its place.
         /// </summary>
         private void OkBtn_Click(object sender, RoutedEventArgs e)
         {
@@ -63,7 +63,7 @@ namespace elteNia.windows
             }
             catch (Exception ex)
             {
-
+                msgTB.Text = "保存失败：" + ex.Message;
             }
         }
 
@@ -338,6 +338,12 @@ namespace elteNia.windows
 
                     //得到当前行
                     DataGridRow dgr = (DataGridRow)dataGrid.ItemContainerGenerator.ContainerFromIndex(i);
+                    //不在可见区域的行没有容器，直接设置数据项，显示时再由绑定读出
+                    if (dgr == null)
+                    {
+                        ((AuditionPerson)dataGrid.Items[i]).ischecked = checkBox.IsChecked == true;
+                        continue;
+                    }
                     CheckBox ck = (CheckBox)dataGrid.Columns[0].GetCellContent(dgr);
                     ck.IsChecked = checkBox.IsChecked;
 
@@ -361,6 +367,11 @@ namespace elteNia.windows
                 {
                     //得到当前行
                     DataGridRow dgr = (DataGridRow)dataGrid.ItemContainerGenerator.ContainerFromIndex(i);
+                    if (dgr == null)
+                    {
+                        ((AuditionPerson)dataGrid.Items[i]).ischecked = checkBox.IsChecked == true;
+                        continue;
+                    }
                     CheckBox ck = (CheckBox)dataGrid.Columns[0].GetCellContent(dgr);
                     ck.IsChecked = checkBox.IsChecked;
 
@@ -511,6 +522,7 @@ namespace elteNia.windows
                 if (mediaPlaer != null)
                 {
                     mediaPlaer.Stop();
+                    mediaPlaer.Close();
                     mediaPlaer = null;
                 }
                 mediaPlaer = new MediaPlayer();

@@ -104,8 +104,10 @@ namespace elteNia.windows
         {
             // DownloadFile blocks the UI thread until the clip arrives, and any failure surfaces
             // as the message in the catch of Button_Click.
-            System.Net.WebClient client = new System.Net.WebClient();
-            client.DownloadFile(new Uri(url), name);
+            using (System.Net.WebClient client = new System.Net.WebClient())
+            {
+                client.DownloadFile(new Uri(url), name);
+            }
         }
 
         /// <summary>
@@ -116,6 +118,7 @@ namespace elteNia.windows
             if (mediaPlaer != null)
             {
                 mediaPlaer.Stop();
+                mediaPlaer.Close();
                 mediaPlaer = null;
             }
         }

@@ -46,6 +46,13 @@ namespace elteNia.windows
                 for (int i =0; i<this.dataGrid.Items.Count;i++){
 
                     DataGridRow row = (DataGridRow)dataGrid.ItemContainerGenerator.ContainerFromIndex(i);
+                    if (row == null)
+                    {
+                        // A row scrolled out of view has no container; its item takes the state
+                        // and the row shows it once it is drawn.
+                        ((AuditionPerson)dataGrid.Items[i]).ischecked = checkbox.IsChecked == true;
+                        continue;
+                    }
                     CheckBox checkbox_temp = (CheckBox)dataGrid.Columns[0].GetCellContent(row);
                     checkbox_temp.IsChecked = checkbox.IsChecked;
                 }
@@ -69,6 +76,11 @@ namespace elteNia.windows
                 {
 
                     DataGridRow row = (DataGridRow)dataGrid.ItemContainerGenerator.ContainerFromIndex(i);
+                    if (row == null)
+                    {
+                        ((AuditionPerson)dataGrid.Items[i]).ischecked = checkbox.IsChecked == true;
+                        continue;
+                    }
                     CheckBox checkbox_temp = (CheckBox)dataGrid.Columns[0].GetCellContent(row);
                     checkbox_temp.IsChecked = checkbox.IsChecked;
                 }
@@ -110,17 +122,19 @@ namespace elteNia.windows
                 {
                     File.Delete(filename);
                 }
-                StreamWriter fs = new StreamWriter(filename, false, Encoding.Default);
-                fs.Write(jsonData);
-                fs.Flush();
-                fs.Close();
+                using (StreamWriter fs = new StreamWriter(filename, false, Encoding.Default))
+                {
+                    fs.Write(jsonData);
+                    fs.Flush();
+                }
                 this.msgTB.Text = "保存成功";
             }
             catch (Exception ex)
             {
 
-                // Save failures are only written to the console; msgTB keeps its old text.
+                // A failed save replaces any earlier "保存成功" in msgTB.
                 Console.WriteLine(ex.Message);
+                this.msgTB.Text = "保存失败：" + ex.Message;
             }
 
 

@@ -164,7 +164,7 @@ namespace elteNia.windows
         private void QueryTb_KeyDown(object sender, KeyEventArgs e)
         {
             // Reruns the query on every key press, so filtering follows typing rather than waiting
-            // for Enter; the text box may not yet contain the key just pressed.
+            // for Enter. It is wired to KeyUp, when the text box already holds the key just pressed.
             QueryBtn_Click(null, null);
         }
     }

@@ -53,9 +53,12 @@ namespace elteNia.control.help
                 dict.Add("tel", tel.Text.Trim());
                 dict.Add("content", text.Trim());
 
-                // The success message is shown only when the post returns without throwing; any
-                // exception is swallowed and the user sees nothing.
-                elteNia.api.ApiUtil.post(url, dict);
+                // post returns null when the request fails, and the user is told so.
+                if (elteNia.api.ApiUtil.post(url, dict) == null)
+                {
+                    MessageBox.Show("提交失败，请检查网络后重试");
+                    return;
+                }
 
                 MessageBox.Show("提交成功，感谢您的支持");
 
