@@ -110,12 +110,13 @@ namespace elteNia.pages
                 }
             }
             // The separator is added only if at least one local voice was listed; its DataContext
-            // is a string, not an AuditionPerson.
+            // is a string, not an AuditionPerson. It is disabled, so it cannot be chosen as a voice.
             if (list.Count > 0 && hasNewList)
             {
                 ComboBoxItem bgitem = new ComboBoxItem();
                 bgitem.Content = "------------";
                 bgitem.DataContext = "test";
+                bgitem.IsEnabled = false;
                 fyrlist.Add(bgitem);
             }
 
@@ -279,8 +280,8 @@ namespace elteNia.pages
             }
             catch
             {
-                // For the separator row this yields "test" and for the last row "more", so those
-                // rows reach the synthesizer as voice names.
+                // For the last row this yields "more", so that row reaches the synthesizer as a
+                // voice name; the separator row is disabled and cannot be selected.
                 paramter.Voice_name = ((ComboBoxItem)comboBoxFayinren.SelectedItem).DataContext.ToString();
                 if (paramter.Voice_name.StartsWith("WebTTSWS_"))
                 {
@@ -338,16 +339,14 @@ namespace elteNia.pages
             // re-enable block are marshalled back.
             new Action(() =>
             {
-                doDub(paramter, bgVolume, bgVolume2, bgFileName);
-                // isTransformed is set even when doDub failed inside its own catch, so Play and
-                // Export may then open an out.wav left over from an earlier run or missing
-                // altogether.
-                isTransformed = true;
+                // isTransformed is set only when doDub made a new out.wav, so Play and Export
+                // never open one left over from an earlier run.
+                isTransformed = doDub(paramter, bgVolume, bgVolume2, bgFileName);
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     this.transformBtn.IsEnabled = true;
-                    this.playBtn.IsEnabled = true;
-                    this.exportBtn.IsEnabled = true;
+                    this.playBtn.IsEnabled = isTransformed;
+                    this.exportBtn.IsEnabled = isTransformed;
                     this.importBtn.IsEnabled = true;
                     // The trial counter is bumped on the UI thread after every conversion attempt,
                     // successful or not, and saved at once so the limit of 10 survives restarts.
@@ -378,10 +377,9 @@ namespace elteNia.pages
                     if (isTransformed)
                     {
                         mediaPlaer = new SoundPlayer();
-                        // Playback reads out.wav from the application base directory, while export
-                        // and the mixer use the current directory; these only match while the
-                        // current directory is restored after every file dialog.
-                        mediaPlaer.SoundLocation = AppDomain.CurrentDomain.BaseDirectory + "\\out.wav";
+                        // Playback reads out.wav from the current directory, where the mixer wrote it
+                        // and export copies it from.
+                        mediaPlaer.SoundLocation = Environment.CurrentDirectory + "\\out.wav";
                     }
 
                     if (isRepeatPlay)
@@ -435,9 +433,9 @@ namespace elteNia.pages
 
                 if (file.EndsWith(".wav", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    // File.Copy without overwrite throws if the chosen file already exists; the
-                    // message box then shows that error.
-                    File.Copy(outFileName, file);
+                    // The save dialog has already asked before an existing file is replaced, so
+                    // the copy overwrites it.
+                    File.Copy(outFileName, file, true);
                 }
                 else
                 {
@@ -479,7 +477,7 @@ namespace elteNia.pages
                 {
                     // Encoding.Default is the system ANSI code page, so imported UTF-8 text
                     // without a BOM may be misread on a Chinese system.
-                    string allText = new System.IO.StreamReader(dialog.FileName, Encoding.Default).ReadToEnd();
+                    string allText = File.ReadAllText(dialog.FileName, Encoding.Default);
                     this.SetText(allText);
                 }
                 // Restored whether or not a file was picked, because the dialog may have moved the
@@ -739,7 +737,7 @@ namespace elteNia.pages
         /// <param name="fyrParam">发音人参数</param>
         /// <param name="bgVolume">背景音乐音量</param>
         /// <param name="bgFileName">背景音乐文件 </param>
-        private void doDub(KDXFText2SoundParamter fyrParam, int bgVolume, int bgVolume2, string bgFileName)
+        private bool doDub(KDXFText2SoundParamter fyrParam, int bgVolume, int bgVolume2, string bgFileName)
         {
             try
             {
@@ -812,10 +810,12 @@ namespace elteNia.pages
                             bgVolume2.ToString()
                         });
                 showMsg("配音完成。");
+                return true;
             }
             catch (Exception ex)
             {
                 showMsg(ex.Message);
+                return false;
             }
 
 
@@ -1097,9 +1097,10 @@ namespace elteNia.pages
                 new string[] { "id" },
                 new string[] { "=" },
                 new string[] { "'dub001'" }, null);
-            // The reader is not closed before the delete runs on the same database.
+            // The reader is closed before the delete or the insert runs on the same database.
             if (dr.Read())
             {
+                dr.Close();
                 SqLiteFactory.GetInstance().DeleteValuesAND("works",
                 new string[] { "id" },
                 new string[] { "'dub001'" },
@@ -1107,6 +1108,7 @@ namespace elteNia.pages
                 showMsg("快照已删除");
                 return;
             }
+            dr.Close();
             SqLiteFactory.GetInstance().InsertValues(
                         "works", new string[] {"dub001" , paramter.Voice_name ,
                             paramter.Speed.ToString(),
@@ -1169,6 +1171,7 @@ namespace elteNia.pages
                     sliderBgYinliang2.Value = works.BgVolume2;
 
                 }
+                dr.Close();
 
             }
             catch (Exception) { }

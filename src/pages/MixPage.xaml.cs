@@ -22,6 +22,7 @@ namespace elteNia.pages
     public partial class MixPage : Page
     {
         private DispatcherTimer timer;
+        private bool isTimerTick = false;
 
         MixProperties _sound = new MixProperties();
         MixProperties _bgSound = new MixProperties();
@@ -94,9 +95,12 @@ namespace elteNia.pages
         private void SliderOut_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             TimeSpan curTimeSpan = TimeSpan.FromSeconds(this.SliderOut.Value);
-            // Moving the slider also seeks playback, and timer_tick writes the slider every
-            // second, so each tick re-seeks to the position it just read.
-            this.mediaElement.Position = curTimeSpan;
+            // Moving the slider also seeks playback. timer_tick writes the slider every second
+            // from the playing position, and that change does not seek.
+            if (!isTimerTick)
+            {
+                this.mediaElement.Position = curTimeSpan;
+            }
             this.curTime.Text = curTimeSpan.ToString(@"hh\:mm\:ss");
         }
 
@@ -109,8 +113,12 @@ namespace elteNia.pages
                 SliderOut.Maximum = this.mediaElement.NaturalDuration.TimeSpan.TotalSeconds;
                 totalTime.Text = this.mediaElement.NaturalDuration.TimeSpan.ToString(@"hh\:mm\:ss");
 
-                // A new timer is made on every open, and earlier ones are never stopped, so
-                // replaying stacks timers that all update the slider.
+                // A new timer is made on every open; the one of the earlier open is stopped, so
+                // replaying does not stack timers that all update the slider.
+                if (timer != null)
+                {
+                    timer.Stop();
+                }
                 timer = new DispatcherTimer();
                 timer.Interval = TimeSpan.FromSeconds(1);
                 timer.Tick += new EventHandler(timer_tick);
@@ -127,7 +135,9 @@ namespace elteNia.pages
         {
             try
             {
+                isTimerTick = true;
                 SliderOut.Value = this.mediaElement.Position.TotalSeconds;
+                isTimerTick = false;
             }
             catch
             {

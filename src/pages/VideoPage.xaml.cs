@@ -279,9 +279,9 @@ namespace elteNia.pages
 
                 MessageBox.Show("导出成功");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                MessageBox.Show(ex.Message);
             }
         }
         private void SaveBtn_Click(object sender, RoutedEventArgs e)
@@ -300,9 +300,9 @@ namespace elteNia.pages
                     MessageBox.Show("保存成功");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                MessageBox.Show(ex.Message);
             }
         }
         private void AddVideoBtn_Click(object sender, RoutedEventArgs e)
@@ -506,6 +506,11 @@ namespace elteNia.pages
                     // The slider range is in seconds, and the timer refreshes the position and
                     // subtitle once per second.
                     MySlider.Maximum = MyMediaElement.NaturalDuration.TimeSpan.TotalSeconds;
+                    // The timer of a video opened before is stopped, so only one ticks.
+                    if (timer != null)
+                    {
+                        timer.Stop();
+                    }
                     timer = new DispatcherTimer();
                     timer.Interval = TimeSpan.FromSeconds(1);
                     timer.Tick += new EventHandler(timer_tick);
@@ -899,20 +904,19 @@ namespace elteNia.pages
                 // callback posted back to the dispatcher.
                 Action action = delegate()
                 {
-                    doDubNew();
-
-                    _isTransformed = true;
+                    // Play and export are offered only when this run made a new out.wav.
+                    _isTransformed = doDubNew();
 
                     Dispatcher.BeginInvoke(
                         new Action(
                         delegate()
                         {
                             _mediaPlaer = new MediaPlayer();
-                            _mediaPlaer.Open(new Uri(AppDomain.CurrentDomain.BaseDirectory + "\\out.wav"));
+                            _mediaPlaer.Open(new Uri(Environment.CurrentDirectory + "\\out.wav"));
                             _mediaPlaer.Pause();
 
-                            PlayBtn.IsEnabled = true;
-                            ExportMediaBtn.IsEnabled = true;
+                            PlayBtn.IsEnabled = _isTransformed;
+                            ExportMediaBtn.IsEnabled = _isTransformed;
                             PalyVideoBtn.IsEnabled = true;
                             StopVideoBtn.IsEnabled = true;
 
@@ -936,7 +940,7 @@ namespace elteNia.pages
            
         }
 
-        private void doDubNew()
+        private bool doDubNew()
         {
             try
             {
@@ -988,12 +992,13 @@ namespace elteNia.pages
                String newfile = "temp\\out" + Guid.NewGuid().ToString("N") + ".wav";
                File.Copy("out.wav", newfile);
                showMsg("配音完成。");
-                
+               return true;
             }
 
             catch (Exception ex)
             {
                 showMsg(ex.Message);
+                return false;
             }
         }
 
@@ -1347,9 +1352,9 @@ namespace elteNia.pages
 
                 if (outputPath.EndsWith(".wav"))
                 {
-                    // This throws if the chosen file already exists; the catch below shows the
-                    // message.
-                    File.Copy(soundFilePath, outputPath);
+                    // The save dialog has already asked before an existing file is replaced, so
+                    // the copy overwrites it.
+                    File.Copy(soundFilePath, outputPath, true);
                     MessageBox.Show("导出完成");
                 }
                 else if (outputPath.EndsWith(".mp3"))
