@@ -83,7 +83,8 @@ namespace elteNia.business
             }
             catch
             {
-
+                // Thrown on, so doT2S marks the part as failed instead of keeping a missing file.
+                throw;
             }
 
         }
@@ -463,10 +464,11 @@ namespace elteNia.business
 
         private static void downLoadMediaFile(string downUrl, string fileName)
         {
-            var downloader = new WebClient();
-
-            //下载到对应的本地文件地址
-            downloader.DownloadFile(downUrl, fileName);
+            using (var downloader = new WebClient())
+            {
+                //下载到对应的本地文件地址
+                downloader.DownloadFile(downUrl, fileName);
+            }
 
         }
 
@@ -489,9 +491,8 @@ namespace elteNia.business
 
             webRequest.Method = "POST";
             webRequest.Timeout = timeOut;
-            // The header says url-encoded, but the body is built as multipart parts separated by
-            // boundaries.
-            webRequest.ContentType = "application/x-www-form-urlencoded; charset=UTF-8";
+            // The body is built as multipart parts separated by the boundary.
+            webRequest.ContentType = "multipart/form-data; boundary=" + boundary;
             webRequest.KeepAlive = true;
             webRequest.AllowAutoRedirect = true;
             webRequest.UserAgent = "Mozilla/5.0 (Windows NT 10.0; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/52.0.2743.116 Safari/537.36";

@@ -50,7 +50,7 @@ namespace elteNia.business
 
                 foreach (Part p in parts)
                 {
-                    if (p.FileName != null && p.FileName.EndsWith(".mp3"))
+                    if (p.FileName != null && p.FileName.EndsWith(".mp3", StringComparison.OrdinalIgnoreCase))
                     {
 
                         using (MediaFoundationReader reader = new MediaFoundationReader(p.FileName))
@@ -60,7 +60,7 @@ namespace elteNia.business
                             if (!baseWaveFormat.Equals(reader.WaveFormat))
                             {
 
-                                string newFileName = p.FileName.Replace(".mp3", ".wav");
+                                string newFileName = Path.ChangeExtension(p.FileName, ".wav");
 
                                 using (var resampler = new MediaFoundationResampler(reader, baseWaveFormat))
                                 {
@@ -197,6 +197,7 @@ namespace elteNia.business
 
 
                     TimeSpan totalBgLen = readerback.TotalTime;
+                    readerback.Dispose();
 
 
                     // Called before the repeat count is worked out, so totalBgLen is already at
@@ -240,7 +241,11 @@ namespace elteNia.business
                             }
 
                             WaveFileReader reader = new WaveFileReader(p.FileName);
-                            p.Time = reader.TotalTime;
+                            // The same part objects as in the first pass, so a Time set there stays.
+                            if (p.Time.CompareTo(new TimeSpan()) == 0)
+                            {
+                                p.Time = reader.TotalTime;
+                            }
 
                             waveFileReaderList.Add(reader);
 
@@ -325,6 +330,8 @@ namespace elteNia.business
                     }
 
                 }
+                // Disposing the mixer disposes its inputs and their format conversion streams.
+                mixer32.Dispose();
 
 
             }
@@ -511,7 +518,7 @@ namespace elteNia.business
 
         /// <summary>
         /// Builds the same mix with the FFmpeg helpers, writing intermediate files into temp\ and
-        /// the working directory. Errors are shown in a message box.
+        /// the working directory. Errors are shown in a message box and thrown on to the caller.
         /// </summary>
         internal void doMix4XP(List<Part> list, bool isWbjy = false, bool isNTimes = false)
         {
@@ -629,6 +636,7 @@ namespace elteNia.business
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                throw;
             }
 
 

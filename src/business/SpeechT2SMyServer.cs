@@ -15,17 +15,20 @@ namespace elteNia.business
         public static void T2S(float speed, int volume, string text, string voiceId, string fileName)
         {
             string url = string.Format(Properties.Settings.Default.SpeechHost + "/speech/t2s?text={0}&voiceId={1}&speed={2}&volume={3}", Uri.EscapeDataString(text ?? string.Empty), voiceId, speed, volume);
-            var wc = new WebClient();
-
-            var result = wc.DownloadString(url);
-            downLoadMediaFile(result, fileName);
+            using (var wc = new WebClient())
+            {
+                var result = wc.DownloadString(url);
+                downLoadMediaFile(result, fileName);
+            }
         }
         private static void downLoadMediaFile(string taskId, string fileName)
         {
             string url = Properties.Settings.Default.SpeechHost + "/speech/download?dataId=" + taskId;
 
-            var wc = new WebClient();
-            wc.DownloadFile(url, fileName);
+            using (var wc = new WebClient())
+            {
+                wc.DownloadFile(url, fileName);
+            }
 
         }
     }

@@ -249,6 +249,7 @@ namespace elteNia.business
                     }
                     if (success)
                     {
+                        r.Close();
                         return true;
                     }
                     else
@@ -256,6 +257,7 @@ namespace elteNia.business
                         SqLiteFactory.GetInstance().DeleteValuesAND("cache_table", columnNames, values, compareOperators);
                     }
                 }
+                r.Close();
             }
             catch
             {
@@ -372,8 +374,8 @@ namespace elteNia.business
             float speed = (float)Convert.ToDouble(paramter.Speed) / 100;
             var volume = paramter.Volume;
             string sourceText = part.Text.Trim();
-            string voiceName = paramter.Voice_name.Replace("speech_", "");
-            float p = 1F, s = 1F;
+            string voiceName = paramter.Voice_name.Replace("speech2_", "");
+            float p = 1F, s = speed;
             string fn = @"temp\tts_sample" + Guid.NewGuid().ToString("N") + ".mp3";
 
             var tooVoice = new SpeechTextTooVoice(paramter.ServerKeyAndSecret);
@@ -419,15 +421,21 @@ namespace elteNia.business
         private void KDXF_T2S(string paramterStr, Part part, int n)
         {
             #region 调用讯飞sdk
+            int ret;
             if (IntPtr.Size == 8)
             {
-                text_to_speech_me_x64(paramterStr, part.Text);
+                ret = text_to_speech_me_x64(paramterStr, part.Text);
             }
             else
             {
-                text_to_speech_me_x86(paramterStr, part.Text);
+                ret = text_to_speech_me_x86(paramterStr, part.Text);
             }
             #endregion
+            // A failed call leaves the tts_sample.wav of an earlier part, which must not be kept.
+            if (ret != 0)
+            {
+                throw new Exception("讯飞合成失败，错误码：" + ret);
+            }
             string fn1 = "tts_sample.wav";
             //保存下来
             string fn = @"temp\tts_sample" + Guid.NewGuid().ToString("N") + ".wav";

@@ -30,10 +30,11 @@ namespace elteNia.jingdong {
             if ("10000".Equals(body.code)) {
                 byte[] bytes = Convert.FromBase64String(body.result.audio);
                 // Create overwrites any existing file at this path.
-                FileStream fileStream = new FileStream(newName, FileMode.Create);
-                fileStream.Write(bytes, 0, bytes.Length);
-                fileStream.Flush();
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(newName, FileMode.Create))
+                {
+                    fileStream.Write(bytes, 0, bytes.Length);
+                    fileStream.Flush();
+                }
                 part.FileName = newName;
 
             }

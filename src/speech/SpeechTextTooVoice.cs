@@ -21,7 +21,7 @@ namespace elteNia.speech
         }
 
         /// <summary>
-        /// volume 为 0-100，pitch 和 speed 为倍数（1 为正常）；voiceName 未安装时用系统默认发音人
+        /// volume 为 0-100，pitch 为倍数（1 为正常），speed 为语速滑块的 0-1（0.5 为正常）；voiceName 未安装时用系统默认发音人
         /// </summary>
         public void Synthesis(string text, string fileName, string voiceName, int volume, float pitch, float speed)
         {
@@ -36,7 +36,7 @@ namespace elteNia.speech
                 {
                 }
                 synthesizer.Volume = Math.Max(0, Math.Min(100, volume));
-                synthesizer.Rate = Math.Max(-10, Math.Min(10, (int)Math.Round((speed - 1) * 10)));
+                synthesizer.Rate = Math.Max(-10, Math.Min(10, (int)Math.Round((speed - 0.5) * 20)));
                 PromptBuilder builder = new PromptBuilder();
                 builder.AppendSsmlMarkup(string.Format("<prosody pitch=\"{0:+0;-0;+0}%\">{1}</prosody>", (pitch - 1) * 100, SecurityElement.Escape(text)));
                 synthesizer.SetOutputToWaveStream(wav);

@@ -132,10 +132,11 @@ namespace dub.ali
                 byte[] bytes = response.Content.ReadAsByteArrayAsync().Result;
 
                 //写入文件
-                FileStream fs = new FileStream(audioSaveFile, FileMode.Create);
-                fs.Write(bytes, 0, bytes.Length);
-                fs.Flush();
-                fs.Close();
+                using (FileStream fs = new FileStream(audioSaveFile, FileMode.Create))
+                {
+                    fs.Write(bytes, 0, bytes.Length);
+                    fs.Flush();
+                }
 
                 Console.WriteLine("The POST request succeed!");
             }
@@ -146,6 +147,8 @@ namespace dub.ali
                 String errorResult = response.Content.ReadAsStringAsync().Result;
                 Console.WriteLine("The POST request failed: " + errorResult);
             }
+            response.Dispose();
+            httpClient.Dispose();
 
         }
         public void Synthesis(string text, string audioSaveFile, string voice, int volume, int speech_rate, int pitch_rate)
