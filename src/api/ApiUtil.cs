@@ -37,19 +37,20 @@ namespace elteNia.api
             using (HttpWebResponse response = HttpUtil.HttpPost(host, path, appKey, appSecret, 30000, headers, querys, bodys, headerKeysToSign))
             {
                 Stream responseStream1 = response.GetResponseStream();
-                Stream fileStream = new FileStream(filePath, FileMode.Create);
-                //创建缓存数组（可根据带宽大小调整数组大小）  
-                byte[] tmp = new byte[1024];
-                int num = responseStream1.Read(tmp, 0, tmp.Length);
-                //循环读取流  
-                while (num > 0)
+                using (Stream fileStream = new FileStream(filePath, FileMode.Create))
                 {
-                    //写入本地文件  
-                    fileStream.Write(tmp, 0, num);
-                    num = responseStream1.Read(tmp, 0, tmp.Length);
+                    //创建缓存数组（可根据带宽大小调整数组大小）  
+                    byte[] tmp = new byte[1024];
+                    int num = responseStream1.Read(tmp, 0, tmp.Length);
+                    //循环读取流  
+                    while (num > 0)
+                    {
+                        //写入本地文件  
+                        fileStream.Write(tmp, 0, num);
+                        num = responseStream1.Read(tmp, 0, tmp.Length);
+                    }
                 }
                 //释放资源  
-                fileStream.Close();
                 responseStream1.Close();
                 return filePath;
             }
@@ -121,7 +122,7 @@ namespace elteNia.api
                 headers.Add("b-header2", MessageDigestUtil.Utf8ToIso88591("headervalue1"));
                 headers.Add("a-header1", MessageDigestUtil.Utf8ToIso88591("headervalue2处理"));
 
-                querys.Add("dt", DateTime.Now.ToShortTimeString());
+                querys["dt"] = DateTime.Now.ToShortTimeString();
 
                 headerKeysToSign.Add("X-Ca-Timestamp");
                 headerKeysToSign.Add("a-header1");

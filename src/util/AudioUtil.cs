@@ -21,7 +21,6 @@ namespace elteNia.util
             {
                 foreach (var inputFile in inputFiles)
                 {
-                    // Readers are not disposed, so each input file stays open until finalized.
                     Mp3FileReader reader = new Mp3FileReader(inputFile);
                     //是否是第一段音频，是则拷贝Id3V2
                     if (reader.Id3v2Tag != null && outPutStream.Position == 0)
@@ -33,6 +32,7 @@ namespace elteNia.util
                     {
                         outPutStream.Write(frame.RawData, 0, frame.RawData.Length);
                     }
+                    reader.Dispose();
                 }
             }
         }
@@ -46,19 +46,25 @@ namespace elteNia.util
             // The output format comes from the first file only; later files are written as raw PCM
             // bytes without conversion, so they must decode to the same format.
             WaveFormat outputFormat = WaveFormatConversionStream.CreatePcmStream(firstReader).WaveFormat;
+            firstReader.Dispose();
 
             // create a new output waveProvider based on the format of the first
             using (WaveFileWriter waveFileWriter = new WaveFileWriter(outputfullName, outputFormat))
             {
                 foreach (var inputFile in inputFiles)
                 {
-                    WaveStream reader = WaveFormatConversionStream.CreatePcmStream(new WaveFileReader(inputFile));
-                    // Whole file is loaded into memory; lengths over int range break the cast
-                    // below. A single Read call is assumed to fill the buffer.
-                    byte[] buffer = new byte[reader.Length];
-                    reader.Position = 0;
-                    reader.Read(buffer, 0, (int)reader.Length);
-                    waveFileWriter.Write(buffer, 0, buffer.Length);
+                    using (WaveStream reader = WaveFormatConversionStream.CreatePcmStream(new WaveFileReader(inputFile)))
+                    {
+                        // Whole file is loaded into memory; lengths over int range break the
+                        // buffer. Only the bytes each Read returns are written.
+                        byte[] buffer = new byte[reader.Length];
+                        reader.Position = 0;
+                        int read;
+                        while ((read = reader.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            waveFileWriter.Write(buffer, 0, read);
+                        }
+                    }
                 }
             }
         }

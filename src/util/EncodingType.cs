@@ -8,10 +8,10 @@ namespace elteNia.util
     {
         public static Encoding GetType(string FILE_NAME)
         {
-            FileStream fs = new FileStream(FILE_NAME, FileMode.Open, FileAccess.Read);
-            Encoding r = GetType(fs);
-            fs.Close();
-            return r;
+            using (FileStream fs = new FileStream(FILE_NAME, FileMode.Open, FileAccess.Read))
+            {
+                return GetType(fs);
+            }
 
         }
 
