@@ -12,7 +12,7 @@ namespace elteNia
 
 
 
-        public static List<AuditionPerson> ReadLocalInit(String dd = null,int type = 0)
+        public static List<AuditionPerson> ReadLocalInit(String registerCode = null,int type = 0)
         {
             try
             {
@@ -23,7 +23,7 @@ namespace elteNia
                 if (type == 1)
                 {
                     path = Environment.CurrentDirectory + "//moreAuditionSet.data";
-                    key = EncryptUtil.GetMd5Str_16(dd);
+                    key = EncryptUtil.GetMd5Str_16(registerCode);
                 }
 
                 System.IO.StreamReader file = new System.IO.StreamReader(path, System.Text.Encoding.Default);

@@ -36,22 +36,22 @@ namespace elteNia.api
             string result = string.Empty;
             using (HttpWebResponse response = HttpUtil.HttpPost(host, path, appKey, appSecret, 30000, headers, querys, bodys, headerKeysToSign))
             {
-                Stream responseStream1 = response.GetResponseStream();
+                Stream responseStream = response.GetResponseStream();
                 using (Stream fileStream = new FileStream(filePath, FileMode.Create))
                 {
                     //创建缓存数组（可根据带宽大小调整数组大小）  
                     byte[] tmp = new byte[1024];
-                    int num = responseStream1.Read(tmp, 0, tmp.Length);
+                    int num = responseStream.Read(tmp, 0, tmp.Length);
                     //循环读取流  
                     while (num > 0)
                     {
                         //写入本地文件  
                         fileStream.Write(tmp, 0, num);
-                        num = responseStream1.Read(tmp, 0, tmp.Length);
+                        num = responseStream.Read(tmp, 0, tmp.Length);
                     }
                 }
                 //释放资源  
-                responseStream1.Close();
+                responseStream.Close();
                 return filePath;
             }
         }

@@ -83,7 +83,7 @@ namespace elteNia.pages
             {
                 List<ComboBoxItem> fyri = new List<ComboBoxItem>();
 
-                Boolean isbaiduTTs = false;
+                Boolean hasNewList = false;
 
                 List<AuditionPerson> ads = App.ReadLocalInit(null, 0);
                 foreach (AuditionPerson ad in ads)
@@ -99,14 +99,14 @@ namespace elteNia.pages
                             cbi.DataContext = ad;
                             fyri.Add(cbi);
 
-                            isbaiduTTs = true;
+                            hasNewList = true;
                         }
                     }
                 }
 
                 // This separator's DataContext is a string rather than an AuditionPerson. It is
                 // disabled, so it cannot be selected and used as the voice name.
-                if (ads.Count > 0 && isbaiduTTs)
+                if (ads.Count > 0 && hasNewList)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
                     cbi.Content = "------------";
@@ -261,7 +261,7 @@ namespace elteNia.pages
                 mp1.Volume = 100;
 
                 MixProperties mp2 = new MixProperties();
-                Boolean isMix = true;
+                Boolean isWbjy = true;
                 mp2.FileName = null;
                 // "wbjyy" is the DataContext of the first background-music item, built in
                 // Page_Loaded and Hyperlink_Click.
@@ -274,7 +274,7 @@ namespace elteNia.pages
                 {
                     w.Status = "加背景音乐...";
                     ChangeUI();
-                    isMix = false;
+                    isWbjy = false;
                     mp2.FileName = bgMusic;
                 }
                 mp2.Volume = 40;
@@ -283,16 +283,15 @@ namespace elteNia.pages
                 // Major version 6 and above takes the doMix path; lower versions use doMix4XP.
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
-                    msab.doMix(ttpm.getAllPart(), isMix, false);
+                    msab.doMix(ttpm.getAllPart(), isWbjy, false);
                 }
                 else
                 {
-                    msab.doMix4XP(ttpm.getAllPart(), isMix, false);
+                    msab.doMix4XP(ttpm.getAllPart(), isWbjy, false);
                 }
 
 
-                // isMix is true when there is no background music (doMix's isWbjy).
-                if (!isMix)
+                if (!isWbjy)
                 {
                     showMsg(w.FileName + "添加背景音乐完成...");
 
@@ -308,17 +307,17 @@ namespace elteNia.pages
 
                 // This file is read from the current directory after mixing and copied beside the
                 // source document.
-                string d = Environment.CurrentDirectory + "\\" + "out.wav"; ;
-                String folder = w.FileName + "-合成结果.wav";
+                string outFileName = Environment.CurrentDirectory + "\\" + "out.wav";
+                String resultFile = w.FileName + "-合成结果.wav";
                 // File.Copy is called without overwrite, so an earlier result must be deleted
                 // first or the copy throws.
-                if (File.Exists(folder))
+                if (File.Exists(resultFile))
                 {
-                    File.Delete(folder);
+                    File.Delete(resultFile);
                 }
-                if (folder.EndsWith(".wav"))
+                if (resultFile.EndsWith(".wav"))
                 {
-                    File.Copy(d, folder);
+                    File.Copy(outFileName, resultFile);
                 }
 
                 showMsg(w.FileName + "制作完成");

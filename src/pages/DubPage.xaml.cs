@@ -102,10 +102,10 @@ namespace elteNia.pages
                 // secretKey, since a synthesis request for them needs those credentials.
                 if (item.ischecked && !string.IsNullOrWhiteSpace(item.appId) && !string.IsNullOrWhiteSpace(item.secretKey))
                 {
-                    ComboBoxItem bgitem = new ComboBoxItem();
-                    bgitem.Content = item.name;
-                    bgitem.DataContext = item;
-                    fyrlist.Add(bgitem);
+                    ComboBoxItem fyritem = new ComboBoxItem();
+                    fyritem.Content = item.name;
+                    fyritem.DataContext = item;
+                    fyrlist.Add(fyritem);
                     hasNewList = true;
                 }
             }
@@ -113,11 +113,11 @@ namespace elteNia.pages
             // is a string, not an AuditionPerson. It is disabled, so it cannot be chosen as a voice.
             if (list.Count > 0 && hasNewList)
             {
-                ComboBoxItem bgitem = new ComboBoxItem();
-                bgitem.Content = "------------";
-                bgitem.DataContext = "test";
-                bgitem.IsEnabled = false;
-                fyrlist.Add(bgitem);
+                ComboBoxItem fyritem = new ComboBoxItem();
+                fyritem.Content = "------------";
+                fyritem.DataContext = "test";
+                fyritem.IsEnabled = false;
+                fyrlist.Add(fyritem);
             }
 
             // App.fyr has two columns per row (id, display name), so Length / 2 is the row count.
@@ -145,12 +145,12 @@ namespace elteNia.pages
             {
                 if (item.ischecked)
                 {
-                    ComboBoxItem bgitem = new ComboBoxItem();
-                    bgitem.Content = item.name;
+                    ComboBoxItem fyritem = new ComboBoxItem();
+                    fyritem.Content = item.name;
                     // Extra voices store only their id string, so transformBtn_Click takes the
                     // string path for them.
-                    bgitem.DataContext = item.id;
-                    fyrlist.Add(bgitem);
+                    fyritem.DataContext = item.id;
+                    fyrlist.Add(fyritem);
                 }
             }
 
@@ -753,22 +753,22 @@ namespace elteNia.pages
                 kdxfP1.ServerKeyAndSecret = fyrParam.ServerKeyAndSecret;
                 kdxfP1.Volume = fyrParam.Volume;
                 kdxfP1.Ptext = fyrParam.Ptext;
-                string soundFile1 = "tts_sample.wav";
+                string soundFile = "tts_sample.wav";
                 Text2Sound text2Sound = new Text2Sound();
                 kdxfP1.setAllPart(fyrParam.getAllPart());
                 showMsg("开始配音...");
                 text2Sound.DoText2Sound(kdxfP1);
                 showMsg("正在配音...");
-                MixProperties back1 = new MixProperties();
-                back1.FileName = soundFile1;
+                MixProperties sound = new MixProperties();
+                sound.FileName = soundFile;
                 // The speech track volume is the voice volume slider again, so that slider affects
                 // both synthesis and mixing.
-                back1.Volume = fyrParam.Volume;
-                MixProperties back2 = new MixProperties();
-                back2.FileName = bgFileName;
-                back2.Volume = bgVolume;
-                back2.Volume2 = bgVolume2;
-                MixSoundAndBackground mix = new MixSoundAndBackground(back1, back2);
+                sound.Volume = fyrParam.Volume;
+                MixProperties bgSound = new MixProperties();
+                bgSound.FileName = bgFileName;
+                bgSound.Volume = bgVolume;
+                bgSound.Volume2 = bgVolume2;
+                MixSoundAndBackground mix = new MixSoundAndBackground(sound, bgSound);
                 // Vista and later use doMix; older systems use doMix4XP.
                 if (Environment.OSVersion.Version.Major >= 6)
                 {

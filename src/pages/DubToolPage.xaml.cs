@@ -20,90 +20,90 @@ namespace elteNia.pages
         {
             // Every handler here requires the page to be hosted in MainWindow. Otherwise GetWindow
             // or the cast yields null and reading toolFrame throws.
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
             // This page is handed the same frame it is placed into, so it can reach its host
             // frame. Pages built without arguments get no such reference.
-            ToAudioPage toau = new ToAudioPage(mm.toolFrame);
+            ToAudioPage page = new ToAudioPage(mainWindow.toolFrame);
             // Each click builds a new page and replaces the frame's content, so state from the
             // previous tool page is not carried over.
-            mm.toolFrame.Content = toau;
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            FormatConvertPage toau = new FormatConvertPage(mm.toolFrame);
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            FormatConvertPage page = new FormatConvertPage(mainWindow.toolFrame);
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            QualityChange toau = new QualityChange(mm.toolFrame);
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            QualityChange page = new QualityChange(mainWindow.toolFrame);
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            AccompanimentSeparate toau = new AccompanimentSeparate();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            AccompanimentSeparate page = new AccompanimentSeparate();
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_4(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            QualityChange toau = new QualityChange(mm.toolFrame);
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            QualityChange page = new QualityChange(mainWindow.toolFrame);
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_5(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            CropPage toau = new CropPage();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            CropPage page = new CropPage();
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_6(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            MergePage toau = new MergePage();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            MergePage page = new MergePage();
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_7(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            VoiceChangePage toau = new VoiceChangePage();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            VoiceChangePage page = new VoiceChangePage();
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_8(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            NoiseReductionPage toau = new NoiseReductionPage();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            NoiseReductionPage page = new NoiseReductionPage();
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_9(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            ToVideoPage toau = new ToVideoPage();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            ToVideoPage page = new ToVideoPage();
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_10(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            VolumeChangePage toau = new VolumeChangePage();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            VolumeChangePage page = new VolumeChangePage();
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_Click_11(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            BatchPage toau = new BatchPage();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            BatchPage page = new BatchPage();
+            mainWindow.toolFrame.Content = page;
         }
 
         private void Button_MouseEnter(object sender, MouseEventArgs e)
@@ -127,9 +127,9 @@ namespace elteNia.pages
 
         private void Button_Click_12(object sender, RoutedEventArgs e)
         {
-            MainWindow mm = System.Windows.Window.GetWindow(this) as MainWindow;
-            VoiceChangePage toau = new VoiceChangePage();
-            mm.toolFrame.Content = toau;
+            MainWindow mainWindow = System.Windows.Window.GetWindow(this) as MainWindow;
+            VoiceChangePage page = new VoiceChangePage();
+            mainWindow.toolFrame.Content = page;
         }
     }
 }

@@ -601,7 +601,7 @@ namespace elteNia.pages
             {
                 List<ComboBoxItem> fyrLi = new List<ComboBoxItem>();
 
-                Boolean ha = false;
+                Boolean hasNewList = false;
 
                 List<AuditionPerson> ps = App.ReadLocalInit(null, 0);
 
@@ -616,13 +616,13 @@ namespace elteNia.pages
                         item.Content = p.name;
                         item.DataContext = p;
                         fyrLi.Add(item);
-                        ha = true;
+                        hasNewList = true;
                     }
                 }
 
                 // A separator row follows the configured voices only when at least one qualified.
                 // Its DataContext is a plain string, not an AuditionPerson.
-                if (ps.Count > 0&ha)
+                if (ps.Count > 0&hasNewList)
                 {
                     ComboBoxItem itemusername = new ComboBoxItem();
                     itemusername.Content = "------------";
@@ -944,45 +944,45 @@ namespace elteNia.pages
         {
             try
             {
-                KDXFText2SoundParamter t = new KDXFText2SoundParamter();
-                t.Pitch = 50;
-                t.Rdn = 2;
-                t.Speed = 50;
-                t.Sample_rate = 16000;
-                t.Text_encoding = "gb2312";
-                t.Voice_name = "my_xiaoyan";
-                t.ServerKeyAndSecret = null;
-                t.Volume = 100;
-                t.Ptext = "";
+                KDXFText2SoundParamter kdxfText2SoundParamter = new KDXFText2SoundParamter();
+                kdxfText2SoundParamter.Pitch = 50;
+                kdxfText2SoundParamter.Rdn = 2;
+                kdxfText2SoundParamter.Speed = 50;
+                kdxfText2SoundParamter.Sample_rate = 16000;
+                kdxfText2SoundParamter.Text_encoding = "gb2312";
+                kdxfText2SoundParamter.Voice_name = "my_xiaoyan";
+                kdxfText2SoundParamter.ServerKeyAndSecret = null;
+                kdxfText2SoundParamter.Volume = 100;
+                kdxfText2SoundParamter.Ptext = "";
                 String soundPath = "tts_sample.wav";
 
-                Text2Sound f = new Text2Sound();
-                t.setAllPart(getAllPart());
+                Text2Sound text2Sound = new Text2Sound();
+                kdxfText2SoundParamter.setAllPart(getAllPart());
 
                 showMsg("开始配音...");
-                f.DoText2Sound(t);
+                text2Sound.DoText2Sound(kdxfText2SoundParamter);
 
                 showMsg("正在配音...");
 
-                MixProperties m = new MixProperties();
-                m.FileName = soundPath;
-                m.Volume = 100;
-                MixProperties b = new MixProperties();
-                b.FileName = null;
-                b.Volume = 0;
-                b.Volume2 = 0;
+                MixProperties sound = new MixProperties();
+                sound.FileName = soundPath;
+                sound.Volume = 100;
+                MixProperties bgSound = new MixProperties();
+                bgSound.FileName = null;
+                bgSound.Volume = 0;
+                bgSound.Volume2 = 0;
 
-               MixSoundAndBackground mixSAndB =  new MixSoundAndBackground(m, b);
+               MixSoundAndBackground mixSAndB =  new MixSoundAndBackground(sound, bgSound);
 
                // Major version 6 and above selects doMix; earlier systems use doMix4XP. The
                // background has no file and zero volume, so only speech is mixed.
                if (Environment.OSVersion.Version.Major >= 6)
                {
-                   mixSAndB.doMix(t.getAllPart(), true, false);
+                   mixSAndB.doMix(kdxfText2SoundParamter.getAllPart(), true, false);
                }
                else
                {
-                   mixSAndB.doMix4XP(t.getAllPart(), true, false);
+                   mixSAndB.doMix4XP(kdxfText2SoundParamter.getAllPart(), true, false);
                }
                 
               
@@ -1219,15 +1219,15 @@ namespace elteNia.pages
         private void doGenerateAudio(List<Part> allLi)
         {
 
-            MixProperties m = new MixProperties();
-            m.FileName = null;
-            m.Volume = 100;
-            MixProperties bgM = new MixProperties();
-            bgM.FileName = null;
-            bgM.Volume = 0;
-            bgM.Volume2 = 0;
+            MixProperties sound = new MixProperties();
+            sound.FileName = null;
+            sound.Volume = 100;
+            MixProperties bgSound = new MixProperties();
+            bgSound.FileName = null;
+            bgSound.Volume = 0;
+            bgSound.Volume2 = 0;
 
-            MixSoundAndBackground mixSAndB = new MixSoundAndBackground(m, bgM);
+            MixSoundAndBackground mixSAndB = new MixSoundAndBackground(sound, bgSound);
             if (Environment.OSVersion.Version.Major >= 6)
             {
                 mixSAndB.doMix(allLi, true, false);
@@ -1306,7 +1306,7 @@ namespace elteNia.pages
             }
             kdxfText2SoundParamter.Pitch = 50;
             kdxfText2SoundParamter.Rdn = 50;
-            kdxfText2SoundParamter.Volume = 100; ;
+            kdxfText2SoundParamter.Volume = 100;
 
             kdxfText2SoundParamter.Ptext = srt.Content;
 

@@ -20,11 +20,10 @@ namespace elteNia.util
             var enc = new System.Text.ASCIIEncoding();
             byte[] key = enc.GetBytes(secret);
             byte[] messageBytes = enc.GetBytes(message);
-            // Despite the variable name this is HMAC-SHA256, giving a 32-byte result, 44 Base64
-            // characters.
-            using (var hmacsha1 = new System.Security.Cryptography.HMACSHA256(key))
+            // HMAC-SHA256 gives a 32-byte result, 44 Base64 characters.
+            using (var hmacsha256 = new System.Security.Cryptography.HMACSHA256(key))
             {
-                byte[] hashmessage = hmacsha1.ComputeHash(messageBytes);
+                byte[] hashmessage = hmacsha256.ComputeHash(messageBytes);
                 return Convert.ToBase64String(hashmessage);
             }
         }

@@ -43,8 +43,8 @@ namespace elteNia.windows
             try
             {
 
-                string json2 = JsonConvert.SerializeObject(_li);
-                json2 = AESUtil.AesEncrypt(json2, AESUtil.AESPW);
+                string json = JsonConvert.SerializeObject(_li);
+                json = AESUtil.AesEncrypt(json, AESUtil.AESPW);
                 //保存文件到本地
                 string fileName = Environment.CurrentDirectory + "//auditionSet.data";
                 //判断文件是否存在，存在则删除
@@ -53,12 +53,12 @@ namespace elteNia.windows
                     File.Delete(fileName);
                 }
                 //写文件
-                StreamWriter sw2 = new StreamWriter(fileName, false, System.Text.Encoding.Default);
-                sw2.Write(json2);
+                StreamWriter sw = new StreamWriter(fileName, false, System.Text.Encoding.Default);
+                sw.Write(json);
                 //清空缓冲区
-                sw2.Flush();
+                sw.Flush();
                 //关闭流
-                sw2.Close();
+                sw.Close();
                 msgTB.Text = "保存成功";
             }
             catch (Exception ex)
@@ -251,12 +251,12 @@ namespace elteNia.windows
         private void InitAuditionSet()
         {
 
-            string ap = "/dubDubber/selectByMachine";
+            string url = "/dubDubber/selectByMachine";
             Dictionary<string, string> dict = new Dictionary<string, string>();
             dict.Add("machine", "1");
             // If the post returns nothing that parses, li is null and the foreach throws; the
             // Loaded handler reports the exception and closes the window.
-            List<AuditionPerson> li = JsonConvert.DeserializeObject<List<AuditionPerson>>(ApiUtil.post(ap, dict));
+            List<AuditionPerson> li = JsonConvert.DeserializeObject<List<AuditionPerson>>(ApiUtil.post(url, dict));
             _li = new ObservableCollection<AuditionPerson>();
             foreach (AuditionPerson ap1 in li)
             {
@@ -448,14 +448,14 @@ namespace elteNia.windows
         /// 是否为相同声音库
         /// </summary>
         /// <param name="ap"></param>
-        /// <param name="srt"></param>
+        /// <param name="ap1"></param>
         /// <returns></returns>
-        private bool isSameSoundLibrary(AuditionPerson ap, AuditionPerson srt)
+        private bool isSameSoundLibrary(AuditionPerson ap, AuditionPerson ap1)
         {
             int index = ap.id.IndexOf("_");
             string prefix = ap.id.Substring(0, index + 1);
-            index = srt.id.IndexOf("_");
-            string prefix2 = srt.id.Substring(0, index + 1);
+            index = ap1.id.IndexOf("_");
+            string prefix2 = ap1.id.Substring(0, index + 1);
             if (prefix.Equals(prefix2))
             {
                 return true;
