@@ -290,7 +290,7 @@ namespace elteNia
 
         private void showMsg(String msg)
         {
-            this.Dispatcher.BeginInvoke((Delegate)new System.Action(() =>
+            this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 this.MsgTBlock.Text = msg;
 

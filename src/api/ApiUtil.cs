@@ -33,7 +33,6 @@ namespace elteNia.api
             headerKeysToSign.Add("X-Ca-Timestamp");
             headerKeysToSign.Add("a-header1");
             headerKeysToSign.Add("b-header2");
-            string result = string.Empty;
             using (HttpWebResponse response = HttpUtil.HttpPost(host, path, appKey, appSecret, 30000, headers, querys, bodys, headerKeysToSign))
             {
                 Stream responseStream = response.GetResponseStream();

@@ -433,7 +433,7 @@ namespace elteNia.business
             {
                 speed = "slow";
             }
-            else if (paramter.Speed > 40 & paramter.Speed <= 60)
+            else if (paramter.Speed > 40 && paramter.Speed <= 60)
             {
                 speed = "medium";
             }
@@ -504,7 +504,7 @@ namespace elteNia.business
             //写入POST数据 
             var stringKeyHeader = "\r\n--" + boundary + "\r\nContent-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n";
 
-            var result = stringDict.Keys.Cast<string>().Select(key => string.Format(stringKeyHeader, key, stringDict[key])).Select(formitem => Encoding.UTF8.GetBytes(formitem));
+            var result = stringDict.Keys.Select(key => string.Format(stringKeyHeader, key, stringDict[key])).Select(formitem => Encoding.UTF8.GetBytes(formitem));
 
 
             foreach (var ba in result)

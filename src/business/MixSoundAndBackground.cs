@@ -135,9 +135,7 @@ namespace elteNia.business
                 // instead of writing without end.
                 mixer32.AutoStop = true;
 
-                TimeSpan shift;
-
-                shift = new TimeSpan();
+                TimeSpan shift = new TimeSpan();
 
                 List<WaveFileReader> waveFileReaderList = new List<WaveFileReader>();
 
@@ -302,7 +300,6 @@ namespace elteNia.business
 
 
 
-                new Wave32To16Stream(mixer32);
                 if (File.Exists(outfile))
                 {
                     File.Delete(outfile);
@@ -512,7 +509,7 @@ namespace elteNia.business
 
         private MediaType TryGetSupportedMediaTypes()
         {
-            return MediaFoundationEncoder.GetOutputMediaTypes(AudioSubtypes.MFAudioFormat_MP3).ElementAt(0) as MediaType;
+            return MediaFoundationEncoder.GetOutputMediaTypes(AudioSubtypes.MFAudioFormat_MP3).ElementAt(0);
         }
 
 

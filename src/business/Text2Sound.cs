@@ -1,5 +1,4 @@
 using Baidu.Aip.Speech;
-using dub.tool;
 using Newtonsoft.Json;
 using Amazon.Polly;
 using System;
@@ -354,7 +353,7 @@ namespace elteNia.business
         /// <param name="n"></param>
         private void Speech_T2S_MyServer(KDXFText2SoundParamter paramter, Part part, int n)
         {
-            float speed = 1.5f - (float)Convert.ToDouble(paramter.Speed) / 100;
+            float speed = 1.5f - paramter.Speed / 100f;
             var volume = paramter.Volume;
             string sourceText = part.Text.Trim();
             string voiceName = paramter.Voice_name.Replace("speech_", "");
@@ -371,7 +370,7 @@ namespace elteNia.business
         /// <param name="n"></param>
         private void Speech_T2S_Local(KDXFText2SoundParamter paramter, Part part, int n)
         {
-            float speed = (float)Convert.ToDouble(paramter.Speed) / 100;
+            float speed = paramter.Speed / 100f;
             var volume = paramter.Volume;
             string sourceText = part.Text.Trim();
             string voiceName = paramter.Voice_name.Replace("speech2_", "");
@@ -387,13 +386,6 @@ namespace elteNia.business
         private void KDXF_WebTTSWS(KDXFText2SoundParamter paramter, Part part, int n)
         {
             string fn = @"temp\tts_sample" + Guid.NewGuid().ToString("N") + ".wav";
-            SynthParamter synthParamter = new SynthParamter();
-            synthParamter.content = part.Text;
-            synthParamter.ts = paramter.Pitch.ToString();
-            synthParamter.speed = paramter.Speed.ToString();
-            synthParamter.vid = paramter.Voice_name;
-            synthParamter.volume = paramter.Volume.ToString();
-
             KDXFT2S_Web.WebTTSWS(paramter, part, fn);
             part.FileName = fn;
 
@@ -401,13 +393,6 @@ namespace elteNia.business
         private void KDXF_T2S_Web(KDXFText2SoundParamter paramter, Part part, int n)
         {
             string fn = @"temp\tts_sample" + Guid.NewGuid().ToString("N") + ".mp3";
-            SynthParamter synthParamter = new SynthParamter();
-            synthParamter.content = part.Text;
-            synthParamter.ts = paramter.Pitch.ToString();
-            synthParamter.speed = paramter.Speed.ToString();
-            synthParamter.vid = paramter.Voice_name;
-            synthParamter.volume = paramter.Volume.ToString();
-
             KDXFT2S_Web.T2S(paramter, part, fn);
             part.FileName = fn;
 
@@ -569,7 +554,7 @@ namespace elteNia.business
                 {"PrimaryLanguage",1}, 
                 {"SampleRate",16000},
                 {"Codec","wav"}
-            }, paramter.ServerKeyAndSecret); ;
+            }, paramter.ServerKeyAndSecret);
 
             bool big = false;
             if (ttvr.Audio.Length % 4 > 0)
@@ -591,7 +576,7 @@ namespace elteNia.business
                     bytes[x] = header[x];
                 }
             }
-            fs.Write(bytes, 0, (int)bytes.Length);
+            fs.Write(bytes, 0, bytes.Length);
             fs.Flush();
             fs.Close();
             part.FileName = fn;

@@ -338,13 +338,11 @@ namespace elteNia.pages
             // because the file dialog filter is the only gate.
             if (w.Type.ToLower().EndsWith(".txt"))
             {
-                string s = TxtUtil.TxtRead(w.FileName);
-                return s;
+                return TxtUtil.TxtRead(w.FileName);
             }
             else if (w.Type.ToLower().EndsWith(".doc") || w.Type.ToLower().EndsWith(".docx"))
             {
-                string s = WordUtil.WordRead(w.FileName);
-                return s;
+                return WordUtil.WordRead(w.FileName);
             }
             else
             {
@@ -481,7 +479,7 @@ namespace elteNia.pages
 
 
                 // This opens the result with whatever program the shell associates with .wav.
-                Process.Start(@inputFile);
+                Process.Start(inputFile);
 
 
 

@@ -622,7 +622,7 @@ namespace elteNia.pages
 
                 // A separator row follows the configured voices only when at least one qualified.
                 // Its DataContext is a plain string, not an AuditionPerson.
-                if (ps.Count > 0&hasNewList)
+                if (ps.Count > 0 && hasNewList)
                 {
                     ComboBoxItem itemusername = new ComboBoxItem();
                     itemusername.Content = "------------";
@@ -1236,7 +1236,7 @@ namespace elteNia.pages
             else
             {
                 mixSAndB.doMix4XP(allLi, true, false);
-            };
+            }
 
 
         }

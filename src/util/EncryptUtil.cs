@@ -81,7 +81,7 @@ namespace elteNia.util
         public static String byteToHexString(byte b)
         {
             // A C# byte is unsigned, 0 to 255, so the negative branch never runs.
-            int n = (int)b;
+            int n = b;
             if (n < 0)
                 n = 256 + n;
             int d1 = n / 16;
