@@ -441,8 +441,8 @@ namespace elteNia.pages
                 {
                     string[] columns1 = new string[] { "type" };
                     string[] ops1 = new string[] { "!=" };
-                    string[] logs1 = new string[] { "'dub'" };
-                    rdr = SqLiteFactory.GetInstance().ReadTable("works", columns, columns1, ops1, logs1, "order by create_time desc limit 0,100");
+                    string[] values1 = new string[] { "'dub'" };
+                    rdr = SqLiteFactory.GetInstance().ReadTable("works", columns, columns1, ops1, values1, "order by create_time desc limit 0,100");
                 }
                 else
                 {
@@ -450,8 +450,8 @@ namespace elteNia.pages
                     string[] ops1 = new string[] { "=" };
                     // The type comes only from the fixed ComboBox entries, yet it is still placed
                     // into the SQL text between quotes.
-                    string[] logs1 = new string[] { "'" + type + "'" };
-                    rdr = SqLiteFactory.GetInstance().ReadTable("works", columns, columns1, ops1, logs1, "order by create_time desc limit 0,100");
+                    string[] values1 = new string[] { "'" + type + "'" };
+                    rdr = SqLiteFactory.GetInstance().ReadTable("works", columns, columns1, ops1, values1, "order by create_time desc limit 0,100");
                 }
                 // A new collection is built on every search. Code holding the old _li, such as
                 // newLi in the timer, keeps the old objects.

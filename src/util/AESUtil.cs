@@ -44,7 +44,7 @@ namespace elteNia.util
             if (string.IsNullOrEmpty(str)) return null;
             // Throws FormatException on non-Base64 text, and the padding check throws on a wrong
             // key or truncated data.
-            Byte[] toEncryptArray = Convert.FromBase64String(str);
+            Byte[] toDecryptArray = Convert.FromBase64String(str);
 
             System.Security.Cryptography.RijndaelManaged rm = new System.Security.Cryptography.RijndaelManaged
             {
@@ -54,7 +54,7 @@ namespace elteNia.util
             };
 
             System.Security.Cryptography.ICryptoTransform cTransform = rm.CreateDecryptor();
-            Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            Byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
             return Encoding.UTF8.GetString(resultArray);
         }
     }
