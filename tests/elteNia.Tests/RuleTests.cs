@@ -18,7 +18,7 @@ using Xunit;
 namespace elteNia.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on.
+    /// The rules the screens rest on.
     /// </summary>
     [Collection("app")]
     public class RuleTests

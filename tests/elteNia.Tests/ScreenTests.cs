@@ -19,14 +19,14 @@ using Xunit;
 namespace elteNia.Tests
 {
     /// <summary>
-    /// One test per screen's job, through the classes the screen calls.
+    /// One test per screen, through the classes the screen calls.
     /// </summary>
     [Collection("app")]
-    public class JobTests
+    public class ScreenTests
     {
         private readonly AppFolder app;
 
-        public JobTests(AppFolder app)
+        public ScreenTests(AppFolder app)
         {
             this.app = app;
         }
